@@ -1,0 +1,7 @@
+public enum PowerupType
+{
+    Hint,
+    Time,
+    Skip,
+    Remove
+}

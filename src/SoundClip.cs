@@ -1,0 +1,12 @@
+public enum SoundClip
+{
+    CorrectAnswer,
+    IncorrectAnswer,
+    Explosion,
+    ItemPress,
+    ItemRelease,
+    MapMusic,
+    Unlock,
+    LevelComplete,
+    CollectCoins
+}
