@@ -14,6 +14,7 @@ using System.Threading.Tasks;
 /// </summary>
 public static class SendPushRequest {
     static string AppId = "YOUR_ONESIGNAL_APP_ID";
+    public static string ApiUrl = "https://onesignal.com/api/v1/";
 
 	/// <summary>
 	/// True while a lives push is in flight, and reset on both success and failure.
@@ -101,7 +102,7 @@ public static class SendPushRequest {
     }
 
     public static void CancelPush(string pushId) {
-        var urlString = String.Format("https://onesignal.com/api/v1/notifications/{0}?app_id={1}",
+        var urlString = String.Format(ApiUrl + "notifications/{0}?app_id={1}",
                                        pushId, AppId);
 
         // Replaces the process-wide certificate callback. It accepts only certificates with no
