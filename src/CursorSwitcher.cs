@@ -107,9 +107,6 @@ public class CursorSwitcher : MonoBehaviour
     {
         if (Instance != this) Destroy(gameObject);
 
-        // This object is destroyed at the end of the frame whatever the check above finds, so
-        // DontDestroyOnLoad below has no lasting effect.
-        Destroy(gameObject);
         DontDestroyOnLoad(gameObject);
 
         // 探索用にカーソルのタグを統合したものを作っておく

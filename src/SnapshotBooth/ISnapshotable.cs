@@ -1,0 +1,9 @@
+namespace SnapshotBooth
+{
+    /// <summary>
+    /// A layout component that SnapshotBooth can take a picture of.
+    /// </summary>
+    public interface ISnapshotable
+    {
+    }
+}
