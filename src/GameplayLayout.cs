@@ -162,10 +162,10 @@ public partial class GameplayLayout : MonoBehaviour {
 	
 	public void OnSharePressed()
 	{
-		// wasShareClicked is checked but never set here, so repeated presses each take a new
-		// snapshot.
+		// Set on the first press and cleared by ShowResultScreen, so each result is shared once.
 		if (wasShareClicked == false)
 		{
+			wasShareClicked = true;
             // The cast to QuestionSnapshot also returns null when the ISnapshotable component is
             // some other type. The static fields below are written for that type.
             var SnapshotComponent = SnapshotPrefab.GetComponent<SnapshotBooth.ISnapshotable>() as QuestionSnapshot;
