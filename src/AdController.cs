@@ -33,6 +33,7 @@ public class AdController : MonoBehaviour
 
 	void Start ()
     {
+        InitChartboost();
         RequestAdMobInterstitial();
 	}
 
