@@ -55,7 +55,7 @@ public class ChallengeMarker : MonoBehaviour
         var button = GetComponentsInChildren<Button>();
         foreach (var b in button)
         {
-            b.interactable = !_isMyChallenge;
+            b.interactable = _isMyChallenge;
         }
     }
 
