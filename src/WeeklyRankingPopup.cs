@@ -48,9 +48,9 @@ public class WeeklyRankingPopup : Popup
             TrophyImage.sprite = Trophy3;
             TrophyDesc.text = TrophyText3;
         } else {
-            // Positions outside 1 to 3 hide the popup, but execution continues and still reaches
-            // base.Show below.
+            // Positions outside 1 to 3 hide the popup and show nothing.
             Hide();
+            return;
         }
 
         shareIconIos.enabled = false;
