@@ -120,6 +120,8 @@ public class AchievementManager : Singleton<AchievementManager>
     {
         // Stat changes keep queuing before loading; they are all checked on the first loaded
         // frame.
+        if(!IsLoaded && ParseManager.user.isDataLoaded)
+            LoadAchievements();
         if(!IsLoaded)
             return;
 

@@ -146,9 +146,6 @@ namespace RenreVia
         protected override void InitVisit(IEventVisitor visitor)
         {
             visitor.Visit(this);
-            // Here the listeners are invoked inside the per-visitor step, so they run once for
-            // each registered visitor and again from FireEvent.
-            LevelFailed.OnFireEvent.Invoke(this);
         }
 
         protected override LevelFailed Instance
