@@ -1,3 +1,4 @@
+using System.Collections;
 using UnityEngine;
 
 /// <summary>
@@ -10,5 +11,22 @@ public class ParseManager : MonoBehaviour
     void Awake()
     {
         user.Load();
+    }
+
+    /// <summary>
+    /// Puts the device's push id on the row, where other players' pushes read it. InitPush stores
+    /// the id at Start, after Awake has loaded or created the row.
+    /// </summary>
+    IEnumerator Start()
+    {
+        while (!user.isDataLoaded || string.IsNullOrEmpty(PlayerPrefs.GetString("PlayerID")))
+        {
+            yield return null;
+        }
+        if (user.GetData<string>("oneSignalId") != PlayerPrefs.GetString("PlayerID"))
+        {
+            user.SetData("oneSignalId", PlayerPrefs.GetString("PlayerID"));
+            user.SaveUserData();
+        }
     }
 }

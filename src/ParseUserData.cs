@@ -62,7 +62,6 @@ public class ParseUserData
         row["gameplayLevel"] = 0;
         row["lives"] = LivesCounter.MaxLives;
         row["selectedVehicle"] = DefaultVehicle;
-        row["oneSignalId"] = PlayerPrefs.GetString("PlayerID", string.Empty);
         row["language"] = "en";
         row.SaveAsync().ContinueWith(t =>
         {
