@@ -80,7 +80,7 @@ public partial class GameplayLayout
 		PlaySound();
 	}
 
-	//Hide result screen; the blackout is disabled once it is transparent
+	//Hide result screen; the blackout is disabled once it is transparent, unless the next result is already shown
 	public void HideResultScreen ()
 	{
 		continueButton.DOScale(Vector3.zero, buttonScaleTime).SetEase(Ease.InBack);
@@ -93,7 +93,12 @@ public partial class GameplayLayout
 		levelCompletedText.TextComponent.rectTransform.DOScaleY(0, answerScaleTime).SetEase(Ease.InBack);
 		HideRewards();
 		box.rectTransform.DOScale(Vector3.zero, boxScaleTime).SetEase(Ease.InBack).SetDelay(answerScaleTime);
-		resultBlackout.DOColor(new Color(0, 0, 0, 0), blackoutFadeTime).OnComplete(DisableResultBlackout);
+		resultBlackout.DOColor(new Color(0, 0, 0, 0), blackoutFadeTime).OnComplete(() => {
+			if (wasContinueClicked)
+			{
+				DisableResultBlackout();
+			}
+		});
 	}
 
 	//Show hint box; it takes over the blackout of the power-up popup
