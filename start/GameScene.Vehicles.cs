@@ -25,16 +25,21 @@ public static partial class GameScene
         vehicleItem.lockIcon = Make("Lock", item);
         item.SetActive(false);
 
-        var categoryObject = Make("VehicleCategory");
+        // The row prefab is active under an inactive holder, so its instances come out active as
+        // from a prefab asset (the shop looks up their inner scroller among active children).
+        var prefabs = Make("VehiclePrefabs");
+        prefabs.SetActive(false);
+        var categoryObject = Make("VehicleCategory", prefabs);
         var category = Add<VehicleCategory>(categoryObject);
         var label = Make("Name", categoryObject);
         Add<Text>(label);
         category.nameLabel = Add<LocalizedText>(label);
         category.scroller = Add<ScrollRectEx>(Make("Items", categoryObject));
         category.itemPrefab = item;
-        categoryObject.SetActive(false);
         shop.categoryPrefab = categoryObject;
-        shopObject.SetActive(false);
+        // Active at scale zero until shown: Show builds the rows before Popup.Show activates the
+        // popup, and finds each row's inner scroller among active objects only.
+        shopObject.transform.localScale = Vector3.zero;
 
         var vehicleObject = Make("VehiclePopup");
         var vehiclePopup = Add<VehiclePopup>(vehicleObject);
