@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Linq;
 using DG.Tweening;
 using UnityEngine;
@@ -27,6 +28,17 @@ public class MapLogic : MonoBehaviour
     {
         get { return ParseManager.user.GetData<int>("gameplayLevel"); }
         set { ParseManager.user.SetData("gameplayLevel", value); }
+    }
+
+    /// <summary>
+    /// The pedestrians come out when the map first shows, as they do again after each level; the
+    /// frame's wait lets the citizens' Start collect the waypoints first.
+    /// </summary>
+    IEnumerator Start()
+    {
+        yield return null;
+        Singleton<CitizenController>.Instance.InitializationTime = true;
+        yield return FindObjectOfType<MapAdapter>().CitizensInitialization();
     }
 
     /// <summary>

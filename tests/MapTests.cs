@@ -252,7 +252,9 @@ public class MapTests
     [Fact]
     public void PrewarmFillsTheVisibleBandFromTwoWayPairsUntilReleaseAll()
     {
-        Map().OnNextPressed();
+        var map = Map();
+        Assert.True(EngineHost.RunUntil(() => Find<CitizenPool>().GetComponentsInChildren<Citizen>().Length == 6, 1));
+        map.OnNextPressed();
         var c = Find<CitizenController>();
         Assert.Equal(50, c.WPPairs.Count);
         Assert.All(c.WPPairs, p => Assert.Contains(c.WPPairs, q => q.A == p.B && q.B == p.A));
