@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Parse;
@@ -24,14 +23,8 @@ public class ChallengeTests
 
     static void OnMain(Action a)
     {
-        C.StartCoroutine(Later(a));
+        EngineHost.OnMain(a);
         EngineHost.Frame();
-    }
-
-    static IEnumerator Later(Action a)
-    {
-        yield return null;
-        a();
     }
 
     static ParseObject Player(int level)

@@ -141,10 +141,10 @@ public class PlayerTests
         Loaded();
         string id = ParseManager.user.userData.ObjectId;
         StoreController.GiveCoinsPending(7);
-        StoreController.ReleasePending(0f);
+        EngineHost.OnMain(() => StoreController.ReleasePending(0f));
         if (!kept) PlayerPrefs.SetString("UserDataId", "gone");
         ParseManager.user = new ParseUserData();
-        ParseManager.user.Load();
+        EngineHost.OnMain(ParseManager.user.Load);
         Assert.True(EngineHost.RunUntil(() => ParseManager.user.isDataLoaded, 1));
         Assert.Equal(kept, ParseManager.user.userData.ObjectId == id);
         Assert.Equal(kept ? 7 : 0, StoreController.Coins);

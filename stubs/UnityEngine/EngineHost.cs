@@ -104,7 +104,11 @@ namespace UnityEngine
             foreach (var action in batch) Guard(action);
         }
 
-        static void OnMain(Action body)
+        /// <summary>
+        /// Runs host code as the engine runs its callbacks (an input event, say), so that the game
+        /// code's task continuations come back to the loop.
+        /// </summary>
+        public static void OnMain(Action body)
         {
             _loopThread = Thread.CurrentThread;
             var task = new Task(() =>
