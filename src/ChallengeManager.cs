@@ -242,12 +242,18 @@ public class ChallengeManager : MonoBehaviour {
 		List<Challenge> challegesToRemove = new List<Challenge>();
 		foreach ( Challenge c in canceledOrExpired ) {
 			challegesToRemove.AddRange( _challengesQueue.Where( r=>r.HasSameId( c ) ) );
+			// A challenge standing by on the map is released as a queued one is.
+			if ( ActiveChallenge != null && ActiveChallenge.status == Challenge.ChallengeStatus.StandBy && ActiveChallenge.HasSameId( c ) ) {
+				challegesToRemove.Add( ActiveChallenge );
+				ActiveChallenge = null;
+			}
 			c.opponentNotified = true;
 		}
 		for ( int i = 0; i < challegesToRemove.Count; i++ ) {
-			// This assumes every queued challenge being removed has a marker. A null
-			// AssociatedChallengeMarker would throw here.
-			Destroy( challegesToRemove[i].AssociatedChallengeMarker.gameObject );
+			// Queued challenges have no marker yet.
+			if ( challegesToRemove[i].AssociatedChallengeMarker != null ) {
+				Destroy( challegesToRemove[i].AssociatedChallengeMarker.gameObject );
+			}
 			challegesToRemove[i].AssociatedChallengeMarker = null;
 			_challengesQueue.Remove( challegesToRemove[i] );
 		}
@@ -503,6 +509,10 @@ public class ChallengeManager : MonoBehaviour {
 
 	void ReleaseExpired( List<Challenge> expired ) {
 		foreach ( Challenge c in expired ) {
+			if ( c.AssociatedChallengeMarker != null ) {
+				Destroy( c.AssociatedChallengeMarker.gameObject );
+			}
+			_myChallenges.Remove( c.ObjectId );
 			c.challengerNotified = true;
 		}
 
@@ -523,6 +533,7 @@ public class ChallengeManager : MonoBehaviour {
 			if ( c.AssociatedChallengeMarker != null ) {
 				Destroy( c.AssociatedChallengeMarker.gameObject );
 			}
+			_myChallenges.Remove( c.ObjectId );
 			c.challengerNotified = true;
 		}
 

@@ -51,6 +51,8 @@ public class ChallengeResult : Popup
         ShowAmount(donutsText, "+", opponentWon ? _challenge.donutsReward : 0);
         ShowAmount(livesText, "-", ResultType == Type.OpponentFail ? _challenge.livesDamage : 0);
 
+        // A recording of the result ends once it shows, before the popup's thumbnails are read.
+        Everyplay.StopRecording();
         base.Show(showBlackout);
     }
 

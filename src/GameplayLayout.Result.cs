@@ -92,6 +92,7 @@ public partial class GameplayLayout
 		resultCaption.TextComponent.rectTransform.DOScaleY(0, captionScaleTime).SetEase(Ease.InBack);
 		levelCompletedText.TextComponent.rectTransform.DOScaleY(0, answerScaleTime).SetEase(Ease.InBack);
 		HideRewards();
+		progressBar.transform.DOScale(Vector3.zero, buttonScaleTime).SetEase(Ease.InBack);
 		box.rectTransform.DOScale(Vector3.zero, boxScaleTime).SetEase(Ease.InBack).SetDelay(answerScaleTime);
 		resultBlackout.DOColor(new Color(0, 0, 0, 0), blackoutFadeTime).OnComplete(() => {
 			if (wasContinueClicked)

@@ -154,6 +154,10 @@ public class GameplayManager : MonoBehaviour
     {
         _isAnswering = false;
         gameplayLayout.ShowResultScreen(result, CurrentQuestion(), _level, _setup.Coins, _setup.Hints);
+        if (result == GameplayLayout.PuzzleResult.Correct)
+        {
+            gameplayLayout.ProgressBar(_level, _level + 1, _levels.Length, delegate { });
+        }
     }
 
     /// <summary>
@@ -176,7 +180,9 @@ public class GameplayManager : MonoBehaviour
         }
         else
         {
+            // The life is taken at once, so the map sees it when the transition back ends.
             LivesCounter.Instance.AddLivesPending(-1);
+            LivesCounter.Instance.ReleasePending();
             new RenreVia.LevelFailed(_level).FireEvent();
             EndLevel(map.OnLevelFailed);
         }

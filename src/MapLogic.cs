@@ -17,28 +17,66 @@ public class MapLogic : MonoBehaviour
     public GameObject shopNewItemsBadge;
     public Text shopNewItemsText;
     public float carMoveTime = 1.5f;
+    public VehicleShopScreen shopPrefab;
 
     [HideInInspector]
     public bool isCarMoving = false;
 
+    private int _currentLevel = -1;
+    private VehicleShopScreen _shop;
+
     /// <summary>
-    /// The player's level, kept in the player's row; cells.Length means past the last level.
+    /// The player's level; cells.Length means past the last level. The map keeps its own count,
+    /// taken from the player's row once the row has loaded.
     /// </summary>
     public int currentLevel
     {
-        get { return ParseManager.user.GetData<int>("gameplayLevel"); }
-        set { ParseManager.user.SetData("gameplayLevel", value); }
+        get
+        {
+            if (_currentLevel < 0 && ParseManager.user.isDataLoaded)
+            {
+                _currentLevel = ParseManager.user.GetData<int>("gameplayLevel");
+            }
+            return Math.Max(_currentLevel, 0);
+        }
+        set { _currentLevel = value; }
     }
 
     /// <summary>
-    /// The pedestrians come out when the map first shows, as they do again after each level; the
-    /// frame's wait lets the citizens' Start collect the waypoints first.
+    /// The music and the pedestrians start when the map first shows, as they do again after each
+    /// level (the sound manager, made before the map, has started; the frame's wait lets the
+    /// citizens' Start collect the waypoints first). The shop's badge shows the new vehicles once
+    /// the player's data has loaded.
     /// </summary>
     IEnumerator Start()
     {
+        SoundManager.PlaySound(SoundClip.MapMusic, true, true, 1f);
         yield return null;
+        StartCitizens();
+        while (!ParseManager.user.isDataLoaded)
+        {
+            yield return null;
+        }
+        ShowShopNewItems(VehicleDatabase.instance.NewItemsCount());
+    }
+
+    private void StartCitizens()
+    {
         Singleton<CitizenController>.Instance.InitializationTime = true;
-        yield return FindObjectOfType<MapAdapter>().CitizensInitialization();
+        StartCoroutine(FindObjectOfType<MapAdapter>().CitizensInitialization());
+    }
+
+    /// <summary>
+    /// The shop builds its rows afresh on each showing, so each opening gets a new one.
+    /// </summary>
+    public void OnShopPressed()
+    {
+        if (_shop != null)
+        {
+            Destroy(_shop.gameObject);
+        }
+        _shop = Instantiate(shopPrefab);
+        _shop.Show(true);
     }
 
     /// <summary>
@@ -61,11 +99,12 @@ public class MapLogic : MonoBehaviour
     }
 
     /// <summary>
-    /// Back from a failed level, the map shows the player's car again.
+    /// Back from a failed level, the map shows the player's car again and the pedestrians walk.
     /// </summary>
     public void OnLevelFailed()
     {
         Singleton<MapScroller>.Instance.ScrollTo(playerCar.transform, null);
+        StartCitizens();
     }
 
     public void ShowShopNewItems(int count)

@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// A popup of the scene, inactive until shown. Show scales it in and then calls OnShowComplete;
-/// Hide closes it.
+/// Hide closes it and lets the map release the rewards and lives that it held back.
 /// </summary>
 public class Popup : MonoBehaviour
 {
@@ -42,6 +42,11 @@ public class Popup : MonoBehaviour
         {
             manager.activePopup = null;
             manager.blackout.SetActive(false);
+            // What the popup held back is released on the next frame, when no other popup has
+            // opened in its place.
+            MapAdapter map = FindObjectOfType<MapAdapter>();
+            map.Invoke("TryReleasePending", 0f);
+            map.Invoke("TryReleaseLives", 0f);
         }
     }
 }

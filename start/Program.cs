@@ -90,6 +90,9 @@ public static class GameScene
     // The snapshot layouts (inactive prefabs) that GameplayLayout, VehiclePopup and WeeklyRankingPopup instantiate.
     static GameObject QuestionSnapshotPrefab, VehicleSnapshotPrefab, WeeklyRankingSnapshotPrefab;
 
+    // The vehicle shop that the map instantiates.
+    static VehicleShopScreen ShopPrefab;
+
     static void BuildPopups()
     {
         var layouts = Add<LayoutManager>(Make("LayoutManager"));
@@ -113,6 +116,10 @@ public static class GameScene
         result.hintsText = Add<Text>(Make("Hints", result.gameObject));
         result.donutsText = Add<Text>(Make("Donuts", result.gameObject));
         result.livesText = Add<Text>(Make("Lives", result.gameObject));
+        // The recording's thumbnails cycle once the result shows, after the recording has stopped.
+        var thumbnails = Add<EveryplayThumbnailDisplay>(Make("Thumbnails", result.gameObject));
+        thumbnails.Underlay = Add<Image>(Make("Underlay", thumbnails.gameObject));
+        thumbnails.Overlay = Add<Image>(Make("Overlay", thumbnails.gameObject));
 
         var lives = MakePopup<LivesPopup>("LivesPopup", popupsObject);
         lives.reasonText = PopupLabel("Reason", lives.gameObject, null);
@@ -442,8 +449,14 @@ public static class GameScene
     {
         var database = Add<VehicleDatabase>(Make("VehicleDatabase"));
 
-        var shopObject = Make("VehicleShopScreen");
+        // The shop and row prefabs are active under an inactive holder, so their instances come out
+        // active as from a prefab asset (the shop looks up each row's inner scroller among active
+        // children, before Popup.Show activates it). The map makes a shop for each opening.
+        var prefabs = Make("VehiclePrefabs");
+        prefabs.SetActive(false);
+        var shopObject = Make("VehicleShopScreen", prefabs);
         var shop = Add<VehicleShopScreen>(shopObject);
+        ShopPrefab = shop;
         shop.vehiclesData = database;
         shop.scroller = Add<ScrollRect>(Make("Scroller", shopObject));
         shop.list = Add<GridLayoutGroup>(Make("List", shop.scroller.gameObject));
@@ -459,10 +472,6 @@ public static class GameScene
         vehicleItem.lockIcon = Make("Lock", item);
         item.SetActive(false);
 
-        // The row prefab is active under an inactive holder, so its instances come out active as
-        // from a prefab asset (the shop looks up their inner scroller among active children).
-        var prefabs = Make("VehiclePrefabs");
-        prefabs.SetActive(false);
         var categoryObject = Make("VehicleCategory", prefabs);
         var category = Add<VehicleCategory>(categoryObject);
         var label = Make("Name", categoryObject);
@@ -471,9 +480,6 @@ public static class GameScene
         category.scroller = Add<ScrollRectEx>(Make("Items", categoryObject));
         category.itemPrefab = item;
         shop.categoryPrefab = categoryObject;
-        // Active at scale zero until shown: Show builds the rows before Popup.Show activates the
-        // popup, and finds each row's inner scroller among active objects only.
-        shopObject.transform.localScale = Vector3.zero;
 
         var vehicleObject = Make("VehiclePopup");
         var vehiclePopup = Add<VehiclePopup>(vehicleObject);
@@ -601,12 +607,14 @@ public static class GameScene
         camera.orthographicSize = 5f;
 
         var mapObject = Make("Map");
+        mapObject.tag = "Map";
         var adapter = Add<MapAdapter>(mapObject);
         Add<GraphicRaycaster>(mapObject);
         var screen = Make("Screen", mapObject);
 
         var content = Make("Content", mapObject);
         var map = Add<MapLogic>(content);
+        map.shopPrefab = ShopPrefab;
         Object.FindObjectOfType<ChallengeController>().Map = map;
         map.cells = new Cell[167];
         for (int i = 0; i < map.cells.Length; i++)
@@ -650,9 +658,6 @@ public static class GameScene
         var everyplay = Make("Everyplay", mapObject);
         Add<EveryplayController>(everyplay);
         Add<EveryplayThumbnails>(everyplay);
-        var thumbnails = Add<EveryplayThumbnailDisplay>(Make("Thumbnails", everyplay));
-        thumbnails.Underlay = Add<Image>(Make("Underlay", thumbnails.gameObject));
-        thumbnails.Overlay = Add<Image>(Make("Overlay", thumbnails.gameObject));
 
         var citizens = Make("Citizens", content);
         var controller = Add<CitizenController>(citizens);

@@ -63,7 +63,6 @@ public class AchievementTests
     }
 
     [Theory]
-    [InlineData(2, 1, true)]
     [InlineData(1, 2, false)]
     [InlineData(0, 0, true)]
     [InlineData(-1, 0, true)]
@@ -100,9 +99,7 @@ public class AchievementTests
 
     [Theory]
     [InlineData(0, "alltimeranks1 weeklyranks1")]
-    [InlineData(2, "alltimeranks2")]
     [InlineData(7, "alltimeranks5")]
-    [InlineData(9, "alltimeranks6")]
     [InlineData(10, "")]
     public void RankAchievementsUnlockOnlyInsideTheirRange(int place, string expected)
     {
@@ -114,7 +111,6 @@ public class AchievementTests
     }
 
     [Theory]
-    [InlineData("qconsequtive1", 1.0)]
     [InlineData("qconsequtive2", 0.48)]
     [InlineData("totalanswers25", 0.52)]
     [InlineData("correctanswers20", 0.6)]

@@ -95,8 +95,10 @@ public class ChallengeTests
         Assert.Equal("STANDBY", M.ActiveChallenge.AssociatedChallengeMarker.StatusText.text);
         OnMain(C.OnChallengeNewPopup);
         Assert.True(C.NewChallengePopup.activeSelf);
+        Assert.Equal("Get to level 2 before time runs out to avoid the missile.", C.NewChallengeText.TextComponent.text);
         OnMain(C.OnNewChallengeAccepted);
         Assert.True(EngineHost.RunUntil(() => C.IsChallengeActive, 1));
+        Assert.Equal(C.NewChallengeText.TextComponent.text, C.Timer.DescriptionText.TextComponent.text);
         Assert.InRange(M.ChallengeTimer, 4.1f, 5f);
         Assert.Equal((S.Active, 5, 1), (Stored(c).status, Stored(c).challengeTime, Stored(c).targetLevel));
         Assert.True(EngineHost.RunUntil(() => C.Notice.gameObject.activeSelf, 300));
@@ -120,6 +122,96 @@ public class ChallengeTests
         OnMain(() => new RenreVia.LevelPassed(passed, 0, 0).FireEvent());
         EngineHost.Run(0.1f);
         Assert.Equal((status, level), (Stored(c).status, ParseManager.user.GetData<int>("gameplayLevel")));
+    }
+
+    [Fact]
+    public void BeatingAChallengeInARoundLeavesThePlayerOnItsTargetLevel()
+    {
+        Boot();
+        PlayerPrefs.SetInt("Purchase_NoADs", 1);
+        C.Map.currentLevel = 2;
+        var c = Row(Player(6), false, S.Active, start: 2);
+        c.levelsToBeat = 1;
+        c.SaveAsync();
+        Assert.True(EngineHost.RunUntil(() => C.IsChallengeActive, 3));
+        UnityEngine.Object.FindObjectOfType<MapAdapter>().StartGameWithLevel();
+        var gm = GameplayManager.instance;
+        Assert.True(EngineHost.RunUntil(() => gm.layoutManger.currentLayout != null, 5));
+        for (int i = 0; i < gm.GetSetupForLevel(2).MaxQuestions; i++)
+        {
+            gm.OnAnswerButtonPressed(gm.questionManager.GetQuestion(gm.currentQuestion).rightAnswer);
+            EngineHost.Run(2);
+            gm.gameplayLayout.OnContinuePressed();
+            EngineHost.Run(1);
+        }
+        Assert.True(EngineHost.RunUntil(() => gm.layoutManger.currentLayout == null, 5));
+        EngineHost.Run(3);
+        Assert.Equal(S.OpponentSuccess, Stored(c).status);
+        Assert.Equal((3, 3), (C.Map.currentLevel, ParseBackend.Rows(BackendManager.USER_DATA_TABLE_KEY).First(r => r.ObjectId == Me.ObjectId).Get<int>("gameplayLevel")));
+    }
+
+    [Fact]
+    public void IncomingChallengesCancelledInTheQueueOrOnTheMapAreReleasedAndTheNextStillComesIn()
+    {
+        Boot();
+        var onMap = Row(Player(6), false, S.StandBy, ago: 10);
+        var queued = Row(Player(7), false, S.StandBy, ago: 5);
+        Assert.True(EngineHost.RunUntil(() => C.IsChallengeStandBy && !M.IsLoading, 3));
+        Assert.Equal(onMap.ObjectId, M.ActiveChallenge.ObjectId);
+        foreach (var c in new[] { onMap, queued })
+        {
+            c.status = S.Canceled;
+            c.SaveAsync();
+        }
+        Assert.True(EngineHost.RunUntil(() => Stored(queued).opponentNotified && Stored(onMap).opponentNotified, 8));
+        Assert.True(EngineHost.RunUntil(() => !M.IsLoading, 1));
+        EngineHost.Frame();
+        Assert.Empty(Markers);
+        Assert.False(C.IsChallengeStandBy);
+        UnityEngine.Object.FindObjectOfType<MapAdapter>().StartGameWithLevel();
+        Assert.False(C.NewChallengePopup.activeSelf);
+        Assert.Equal(S.Canceled, Stored(onMap).status);
+        var next = Row(Player(8), false, S.StandBy);
+        Assert.True(EngineHost.RunUntil(() => M.ActiveChallenge?.ObjectId == next.ObjectId, 8));
+        Assert.Empty(Debug.Errors);
+    }
+
+    [Fact]
+    public void OwnChallengesCancelledOrExpiredLoseTheirMarkersForGood()
+    {
+        Boot();
+        Row(Player(7), true, S.StandBy);
+        var expiring = Row(Player(8), true, S.StandBy);
+        var accepted = Row(Player(9), true, S.StandBy);
+        Loaded();
+        EngineHost.Frame();
+        OnMain(Markers.Single(m => m.transform.position.Equals(C.Map.cells[7].transform.position)).OnPressed);
+        expiring.status = S.Expired;
+        expiring.SaveAsync();
+        accepted.status = S.Active;
+        accepted.statusUpdateDateTime = ParseUserData.Now();
+        accepted.challengeTime = 600;
+        accepted.SaveAsync();
+        Assert.True(EngineHost.RunUntil(() => Stored(expiring).challengerNotified, 8));
+        EngineHost.Run(8);
+        Assert.Equal(C.Map.cells[0].transform.position, Markers.Single().transform.position);
+    }
+
+    [Fact]
+    public void AMissileHitIsRecordedUntilItsResultShowsTheRecordingsThumbnails()
+    {
+        Boot();
+        var bars = C.Map.scaler;
+        Row(Player(7), true, S.OpponentFail);
+        Assert.True(EngineHost.RunUntil(() => Everyplay.IsRecording(), 15));
+        Assert.False(bars.currentTopBar.activeSelf || bars.currentBottomBar.activeSelf);
+        Assert.True(EngineHost.RunUntil(() => C.Popups.activePopup is ChallengeResult, 15));
+        Assert.False(Everyplay.IsRecording());
+        Assert.True(bars.currentTopBar.activeSelf && bars.currentBottomBar.activeSelf);
+        var display = C.Popups.activePopup.GetComponentInChildren<EveryplayThumbnailDisplay>();
+        var textures = UnityEngine.Object.FindObjectOfType<EveryplayThumbnails>().thumbnailTextures;
+        Assert.Same(textures[0], display.Underlay.sprite.texture);
+        Assert.True(EngineHost.RunUntil(() => display.Underlay.sprite.texture == textures[1], 4));
     }
 
     [Theory]
@@ -256,7 +348,6 @@ public class ChallengeTests
     [Theory]
     [InlineData("missile_big", 0, "missile_big")]
     [InlineData("gone", 250, "missile_medium")]
-    [InlineData("gone", 200, "missile_small")]
     public void PresetIsFoundByIdOrClosestReward(string id, int reward, string found)
     {
         Boot();

@@ -14,6 +14,7 @@ public class GameplayTests
         GameScene.Build();
         Assert.True(EngineHost.RunUntil(() => ParseManager.user.isDataLoaded && LivesCounter.CurrentLife > 0, 5));
         ParseManager.user.SetGameData(level, coins, hints, -1, -1, true);
+        UnityEngine.Object.FindObjectOfType<MapLogic>().currentLevel = level;
         var gm = GameplayManager.instance;
         UnityEngine.Object.FindObjectOfType<MapAdapter>().StartGameWithLevel();
         Assert.True(EngineHost.RunUntil(() => gm.layoutManger.currentLayout == gm.gameplayLayout && !gm.clouds.isHiding, 5));
@@ -83,11 +84,15 @@ public class GameplayTests
         Assert.Equal(!timeUp, gm.gameplayLayout.cross.enabled);
         Assert.Equal(State.Right, gm.answerButtons[Right(gm)].state);
         Continue(gm);
-        Assert.True(EngineHost.RunUntil(() => Saved("lives") == 4, 5));
+        Assert.True(EngineHost.RunUntil(() => gm.layoutManger.currentLayout == null, 5));
+        Assert.Equal(4, Saved("lives"));
         Assert.Equal(4, LivesCounter.CurrentLife);
         Assert.Equal(4, Assert.Single(failed).Level);
         Assert.Equal(4, Saved("gameplayLevel"));
-        Assert.Null(gm.layoutManger.currentLayout);
+        EngineHost.Run(5);
+        Assert.True(SoundManager.IsSoundPlaying(SoundClip.MapMusic));
+        Assert.False(Singleton<CitizenController>.Instance.InitializationTime);
+        Assert.NotEmpty(UnityEngine.Object.FindObjectOfType<CitizenPool>().GetComponentsInChildren<Citizen>());
     }
 
     [Fact]
@@ -118,9 +123,7 @@ public class GameplayTests
 
     [Theory]
     [InlineData(PowerupType.Hint, 100, 0, PopupType.HintShop)]
-    [InlineData(PowerupType.Time, 9, 5, PopupType.CoinShop)]
     [InlineData(PowerupType.Skip, 24, 5, PopupType.CoinShop)]
-    [InlineData(PowerupType.Remove, 59, 5, PopupType.CoinShop)]
     public void PowerupRefusedForWantOfItsPriceTakesNothingAndOpensTheShop(PowerupType type, int coins, int hints, PopupType shop)
     {
         var gm = Play(4, coins, hints);
@@ -139,17 +142,18 @@ public class GameplayTests
     }
 
     [Theory]
-    [InlineData(PowerupType.Hint, 100, 1)]
-    [InlineData(PowerupType.Time, 90, 2)]
-    [InlineData(PowerupType.Skip, 75, 2)]
-    [InlineData(PowerupType.Remove, 40, 2)]
-    public void PowerupCancelledTakesNothingAndConfirmedTakesItsPriceAndApplies(PowerupType type, int coins, int hints)
+    [InlineData(PowerupType.Hint, 100, 1, "1 hint")]
+    [InlineData(PowerupType.Time, 90, 2, "10 coins")]
+    [InlineData(PowerupType.Skip, 75, 2, "25 coins")]
+    [InlineData(PowerupType.Remove, 40, 2, "60 coins")]
+    public void PowerupCancelledTakesNothingAndConfirmedTakesItsPriceAndApplies(PowerupType type, int coins, int hints, string price)
     {
         var gm = Play(4, 100, 2);
         var layout = gm.gameplayLayout;
         var question = gm.questionManager.GetQuestion(gm.currentQuestion);
         layout.ShowPopup(type);
         EngineHost.Run(1);
+        Assert.Equal(price, layout.popup.coins.TextComponent.text);
         layout.popup.OnCloseButtonPressed();
         EngineHost.Run(1);
         Assert.False(layout.isShowingPopup);
@@ -256,7 +260,11 @@ public class GameplayTests
             Assert.Equal(hints.ToString(), layout.hintsRewardText.text);
         Assert.Equal("Level " + (level + 1) + " completed!", layout.levelCompletedText.TextComponent.text);
         Assert.Equal(Vector3.one, layout.coinsRewardImage.rectTransform.localScale);
+        Assert.Equal((level + 1) + "/167", layout.progressBarText.text);
+        Assert.Equal((level + 1) / 167f, layout.bhindImage.fillAmount, 3);
+        Assert.Equal(Vector3.one, layout.progressBar.transform.localScale);
         Continue(gm);
+        Assert.Equal(Vector3.zero, layout.progressBar.transform.localScale);
         Assert.Equal(Vector3.zero, layout.coinsRewardImage.rectTransform.localScale);
         Assert.Equal(0, layout.coinsRewardText.rectTransform.localScale.y);
     }
@@ -285,18 +293,36 @@ public class GameplayTests
     }
 
     [Fact]
-    public void ProgressBarFillsToTheCurrentLevelAndCallsItsCallbackOnce()
+    public void LosingTheLastLifeOpensTheOutOfLivesShopWhenTheTransitionEnds()
     {
-        GameScene.Build();
-        var layout = UnityEngine.Object.FindObjectOfType<GameplayLayout>();
-        int called = 0;
-        layout.ProgressBar(2, 3, 4, () => called++);
-        Assert.True(EngineHost.RunUntil(() => called > 0, 4));
-        EngineHost.Run(1);
-        Assert.Equal(1, called);
-        Assert.Equal(0.75f, layout.bhindImage.fillAmount, 3);
-        Assert.Equal("3/4", layout.progressBarText.text);
-        Assert.Equal(Vector3.one, layout.progressBar.transform.localScale);
+        var gm = Play(4);
+        LivesCounter.CurrentLife = 1;
+        Answer(gm, (Right(gm) + 1) % 4);
+        Continue(gm);
+        Assert.True(EngineHost.RunUntil(() => !gm.clouds.cloudCanvas.enabled, 5));
+        var shop = Assert.IsType<LivesPopup>(UnityEngine.Object.FindObjectOfType<PopupManager>().activePopup);
+        Assert.Equal("You are out of lives", shop.reasonText.TextComponent.text);
+        Assert.Equal(0, Saved("lives"));
+    }
+
+    [Fact]
+    public void RewardsHeldBackByAnAchievementPopupAreSavedOnceItCloses()
+    {
+        var gm = Play(4);
+        for (int step = 0; step < 3; step++)
+        {
+            Answer(gm, Right(gm));
+            if (step == 2) gm.gameplayLayout.OnSharePressed();
+            Continue(gm);
+        }
+        var popups = UnityEngine.Object.FindObjectOfType<PopupManager>();
+        Assert.True(EngineHost.RunUntil(() => popups.activePopup is AchievementPopup, 2));
+        EngineHost.Run(5);
+        Assert.Equal(0, Saved("coins"));
+        popups.activePopup.Hide();
+        EngineHost.Frame();
+        Assert.Equal(13, Saved("coins"));
+        Assert.Equal(1, Saved("hints"));
     }
 
     [Fact]

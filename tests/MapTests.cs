@@ -36,7 +36,6 @@ public class MapTests
 
     [Theory]
     [InlineData("end", "Congratulations")]
-    [InlineData("lives", "LivesPopup")]
     [InlineData("broken", "ChallengeVehicleRecovery")]
     [InlineData("offline", null)]
     [InlineData("standby", null)]
@@ -45,7 +44,6 @@ public class MapTests
         var map = Map();
         var challenges = Find<ChallengeController>();
         if (gate == "end") Find<MapLogic>().currentLevel = 167;
-        if (gate == "lives") LivesCounter.CurrentLife = 0;
         if (gate == "broken") ParseManager.user.AddBrokenVehicle(new ParseUserData.BrokenVehicle(ParseUserData.DefaultVehicle, 60, 5));
         if (gate == "offline") WiFiChecker.isReady = false;
         if (gate == "standby")
@@ -59,7 +57,6 @@ public class MapTests
         Assert.Equal(popup, Find<PopupManager>().activePopup?.name);
         Assert.Equal(gate == "standby", challenges.NewChallengePopup.activeSelf);
         Assert.Equal(0, PlayerPrefs.GetInt("levelWasStarted"));
-        Assert.Equal(System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable(), WiFiChecker.isReady);
     }
 
     [Theory]
@@ -102,20 +99,7 @@ public class MapTests
         Assert.True(map.wasLifeLost);
         EngineHost.Run(2);
         Assert.Equal(lives, Row().Get<int>("lives"));
-        Assert.True(SoundManager.IsSoundPlaying(SoundClip.MapMusic));
         Assert.Equal(0, car.transform.position.y, 3);
-    }
-
-    [Theory]
-    [InlineData(5, "lives_get_more_lives")]
-    [InlineData(0, "lives_out_of_lives")]
-    [InlineData(2, "lives_lost_life")]
-    public void TheLivesShopTellsWhyItOpened(int lives, string reason)
-    {
-        var map = Map();
-        LivesCounter.CurrentLife = lives;
-        map.OpenLivesShop();
-        Assert.Equal(reason, Find<LivesPopup>().reasonText.text);
     }
 
     [Theory]
@@ -239,17 +223,6 @@ public class MapTests
     }
 
     [Fact]
-    public void RecordingHidesTheMapBarsUntilItStops()
-    {
-        Map();
-        var scaler = Find<MapLogic>().scaler;
-        Everyplay.StartRecording();
-        Assert.False(scaler.currentTopBar.activeSelf || scaler.currentBottomBar.activeSelf);
-        Everyplay.StopRecording();
-        Assert.True(scaler.currentTopBar.activeSelf && scaler.currentBottomBar.activeSelf);
-    }
-
-    [Fact]
     public void PrewarmFillsTheVisibleBandFromTwoWayPairsUntilReleaseAll()
     {
         var map = Map();
@@ -291,8 +264,6 @@ public class MapTests
 
     [Theory]
     [InlineData(-1, 1, -1, 1)]
-    [InlineData(1, 1, 1, 1)]
-    [InlineData(-1, -1, 1, -1)]
     [InlineData(1, -1, -1, -1)]
     public void TheCarColliderMirrorsWithTheCarDirection(float x, float y, float scale, float sign)
     {

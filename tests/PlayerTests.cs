@@ -1,8 +1,11 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Parse;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 public class PlayerTests
 {
@@ -45,21 +48,64 @@ public class PlayerTests
         Assert.Equal(!fails, Config.IsLoaded);
     }
 
+    static double DueIn(OneSignal.Notification n) => (DateTimeOffset.ParseExact((string)n.Data["send_after"], "ddd MMM dd yyyy HH:mm:ss 'GMT'zz'00'", CultureInfo.CurrentCulture) - DateTimeOffset.Now).TotalSeconds;
+
     [Fact]
-    public void LostLivesBlockPlayAndOpenTheLivesShop()
+    public void LostLivesBlockPlayUntilOneComesBackAndTheirPushIsDueWhenTheyAreFull()
     {
         GameScene.Build();
         Loaded();
-        LivesCounter.Instance.AddLivesPending(-LivesCounter.MaxLives);
+        Assert.True(EngineHost.RunUntil(() => PlayerPrefs.GetString("PlayerID") != "", 1));
+        LivesCounter.Instance.AddLivesPending(-4);
+        LivesCounter.Instance.ReleasePending();
+        var first = Assert.Single(OneSignal.Notifications);
+        LivesCounter.Instance.AddLivesPending(-1);
         Assert.True(LivesCounter.Instance.CanPlay());
         LivesCounter.Instance.ReleasePending();
-        Assert.False(LivesCounter.Instance.CanPlay());
         Assert.Equal(0, Row().Get<int>("lives"));
-
-        Object.FindObjectOfType<MapAdapter>().StartGameWithLevel();
+        var map = Object.FindObjectOfType<MapAdapter>();
+        map.StartGameWithLevel();
         var shop = Assert.IsType<LivesPopup>(Object.FindObjectOfType<PopupManager>().activePopup);
         Assert.Equal("You are out of lives", shop.reasonText.TextComponent.text);
-        Assert.Null(GameplayManager.instance.layoutManger.currentLayout);
+
+        var push = OneSignal.Notifications.Last();
+        Assert.True(first.Cancelled && !push.Cancelled);
+        Assert.Equal(new[] { PlayerPrefs.GetString("PlayerID") }, push.Data["include_player_ids"]);
+        Assert.Equal(PlayerPrefs.GetString("PushID"), push.Id);
+        Assert.Equal("Your lives are full!", ((Dictionary<string, string>)push.Data["headings"])["en"]);
+        Assert.InRange(DueIn(push), 5 * 1200 - 2, 5 * 1200);
+
+        EngineHost.Run(1199, 1f);
+        Assert.False(LivesCounter.Instance.CanPlay());
+        EngineHost.Run(2, 1f);
+        Assert.Equal(1, Row().Get<int>("lives"));
+        shop.Hide();
+        map.StartGameWithLevel();
+        Assert.True(EngineHost.RunUntil(() => GameplayManager.instance.layoutManger.currentLayout != null, 5));
+    }
+
+    [Fact]
+    public void ASceneRebuiltFromTheSavedRowCountsTheTimeAwayTowardTheLives()
+    {
+        GameScene.Build();
+        Loaded();
+        LivesCounter.Instance.AddLivesPending(-3);
+        LivesCounter.Instance.ReleasePending();
+        var saved = Row();
+        Action reopened = () =>
+        {
+            var row = new ParseObject(BackendManager.USER_DATA_TABLE_KEY) { ["lives"] = saved["lives"], ["livesRefillTime"] = saved.Get<DateTime>("livesRefillTime").AddMinutes(-45) };
+            row.SaveAsync();
+            PlayerPrefs.SetString("UserDataId", row.ObjectId);
+        };
+        EngineHost.Resetting += reopened;
+        try { GameScene.Build(); }
+        finally { EngineHost.Resetting -= reopened; }
+        Assert.True(EngineHost.RunUntil(() => LivesCounter.CurrentLife == 4, 1));
+        EngineHost.Run(899, 1f);
+        Assert.Equal(4, LivesCounter.CurrentLife);
+        EngineHost.Run(2, 1f);
+        Assert.Equal(5, Row().Get<int>("lives"));
     }
 
     [Theory]
@@ -119,17 +165,6 @@ public class PlayerTests
         StoreController.ReleasePending(0f);
         Assert.Equal(paid, GameplayManager.instance.powerupManager.Pay(PowerupType.Skip));
         Assert.Equal(left, Row().Get<int>("coins"));
-    }
-
-    [Fact]
-    public void PowerupPriceShowsTheAmountInItsText()
-    {
-        GameScene.Build();
-        Loaded();
-        var popup = GameplayManager.instance.gameplayLayout.popup;
-        popup.ShowWithType(PowerupType.Skip);
-        Assert.Equal("25 coins", popup.coins.TextComponent.text);
-        Assert.Equal("Skip", popup.header.TextComponent.text);
     }
 
     [Theory]

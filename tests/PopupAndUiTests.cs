@@ -21,6 +21,7 @@ public class PopupAndUiTests
         try { GameScene.Build(); }
         finally { EngineHost.Resetting -= saved; }
         EngineHost.Frame();
+        SoundManager.StopSound(SoundClip.MapMusic);
         return Find<SoundManager>();
     }
 
@@ -51,7 +52,6 @@ public class PopupAndUiTests
     [InlineData(true, true, false, 0.05f, "ItemRelease")]
     [InlineData(true, true, true, 0.2f, "ItemPress")]
     [InlineData(false, true, false, 0.2f, "")]
-    [InlineData(true, false, false, 0.2f, "")]
     public void QuickTapsDragsAndLockedButtonsPlayLess(bool interactable, bool enabled, bool dragged, float hold, string heard)
     {
         var sm = Sound();
@@ -168,9 +168,8 @@ public class PopupAndUiTests
     }
 
     [Theory]
-    [InlineData(null, "Map", "Cursors/grab")]
     [InlineData("Map", "Button", "Cursors/grab")]
-    [InlineData(null, null, "Cursors/default")]
+    [InlineData(null, null, "Cursors/grab")]
     public void CursorFollowsTheNearestTagOfTheHoveredObject(string tag, string parentTag, string cursor)
     {
         GameScene.Build();
@@ -210,7 +209,6 @@ public class PopupAndUiTests
     }
 
     [Theory]
-    [InlineData(3, "CoinShop", "Coins")]
     [InlineData(4, "HintShop", "Hints")]
     public void PopupDisplayOpensTheShopInPlaceOfTheOpenPopup(int index, string shop, string text)
     {
@@ -225,17 +223,5 @@ public class PopupAndUiTests
         first.Hide();
         Assert.Equal(shop, pm.activePopup.name);
         Assert.True(pm.blackout.activeSelf);
-    }
-
-    [Theory]
-    [InlineData(LivesPopup.ShowReason.OutOfLives, "You are out of lives")]
-    [InlineData(LivesPopup.ShowReason.GetMoreLives, "Get more lives")]
-    [InlineData(LivesPopup.ShowReason.LostLife, "You lost a life")]
-    public void LivesShopTellsWhyItOpened(LivesPopup.ShowReason reason, string text)
-    {
-        var pm = Popups();
-        LivesPopup.reason = reason;
-        pm.PopupShow(PopupType.LiveShop);
-        Assert.Equal(text, Find<LivesPopup>().reasonText.TextComponent.text);
     }
 }

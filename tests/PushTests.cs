@@ -18,17 +18,6 @@ public class PushTests
     static string To(OneSignal.Notification n) => ((IEnumerable<string>)n.Data["include_player_ids"]).Single();
 
     [Fact]
-    public void StartKeepsTheDeviceIdAndTheLivesPushGoesToIt()
-    {
-        string id = Started();
-        SendPushRequest.SendPush("Lives", "Full", 60);
-        Assert.False(SendPushRequest.SendingLivesPush);
-        var n = Assert.Single(OneSignal.Notifications);
-        Assert.Equal(id, To(n));
-        Assert.Equal(n.Id, PlayerPrefs.GetString("PushID"));
-    }
-
-    [Fact]
     public void PlayersRowCarriesTheDeviceIdForOthersToPushTo()
     {
         string id = Started();

@@ -11,6 +11,7 @@ public class StartTests
         var challenges = UnityEngine.Object.FindObjectOfType<ChallengeManager>();
         Assert.True(EngineHost.RunUntil(() => ParseManager.user.isDataLoaded && Config.IsLoaded && !challenges.IsLoading, 10));
         Assert.Single(ParseBackend.Rows(BackendManager.USER_DATA_TABLE_KEY));
+        Assert.True(SoundManager.IsSoundPlaying(SoundClip.MapMusic));
 
         UnityEngine.Object.FindObjectOfType<MapAdapter>().StartGameWithLevel();
         var round = GameplayManager.instance;

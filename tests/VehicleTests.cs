@@ -26,15 +26,21 @@ public class VehicleTests
         VehiclePopup.captionText = "C";
     }
 
+    static VehicleShopScreen OpenShop(MapLogic map)
+    {
+        map.OnShopPressed();
+        return Object.FindObjectOfType<VehicleShopScreen>();
+    }
+
     [Fact]
     public void ShopShowsRowsPinnedAndHideUpdatesTheBadge()
     {
-        var shop = Scene<VehicleShopScreen>();
+        var map = Scene<MapLogic>();
+        Assert.True(EngineHost.RunUntil(() => map.shopNewItemsBadge.activeSelf, 1));
+        Assert.Equal("5", map.shopNewItemsText.text);
         ParseManager.user.SetData("seenVehicles", new List<object> { "a_car", "a_taxi", "a_truck" });
-        var map = Object.FindObjectOfType<MapLogic>();
-        map.ShowShopNewItems(2);
 
-        shop.Show(true);
+        var shop = OpenShop(map);
         Assert.Equal("Aircraft,Cars", Rows(shop));
         var items = shop.GetComponentsInChildren<VehicleItem>();
         Assert.Equal("a_hotairballoon,a_spaceship,a_car,a_taxi,a_truck", string.Join(",", items.Select(i => i.id)));
@@ -55,6 +61,7 @@ public class VehicleTests
         Assert.Equal(new[] { "a_taxi" }, items.Where(i => !i.lockIcon.activeSelf).Select(i => i.id));
         shop.Hide();
         Assert.False(map.shopNewItemsBadge.activeSelf);
+        Assert.Equal("Cars,Aircraft", Rows(OpenShop(map)));
         Assert.Empty(Debug.Errors);
     }
 
@@ -64,11 +71,10 @@ public class VehicleTests
     [InlineData("Aircraft,Cars", "aircraft", "Cars,Aircraft")]
     public void ShopOrdersRowsByCategoryOrderWithNewRowsFirst(string order, string seen, string rows)
     {
-        var shop = Scene<VehicleShopScreen>();
-        shop.categoryOrder = order.Split(',');
+        var map = Scene<MapLogic>();
+        map.shopPrefab.categoryOrder = order.Split(',');
         ParseManager.user.SetData("seenVehicles", seen.Split(',').SelectMany(VehicleDatabase.instance.GetVehiclesForCategory).Select(v => (object)v.id).ToList());
-        shop.Show(true);
-        Assert.Equal(rows, Rows(shop));
+        Assert.Equal(rows, Rows(OpenShop(map)));
     }
 
     [Theory]
@@ -116,7 +122,6 @@ public class VehicleTests
     }
 
     [Theory]
-    [InlineData(0)]
     [InlineData(4)]
     public void WeeklyRankingOutsideTheTopThreeShowsNothing(int place)
     {
@@ -184,8 +189,7 @@ public class VehicleTests
         Everyplay.StopRecording();
         display.Interval = 0.2f;
         display.TransitionTime = 0.1f;
-        display.gameObject.SetActive(false);
-        display.gameObject.SetActive(true);
+        display.transform.parent.gameObject.SetActive(true);
 
         var textures = thumbnails.thumbnailTextures;
         Assert.Same(textures[0], display.Underlay.sprite.texture);

@@ -11,6 +11,8 @@ namespace Localization
         [SerializeField]
         private string _stringId;
 
+        private bool _isLocalized;
+
         public Text TextComponent
         {
             get { return GetComponent<Text>(); }
@@ -25,13 +27,17 @@ namespace Localization
             set
             {
                 _stringId = value;
+                _isLocalized = true;
                 TextComponent.text = LocalizationManager.Instance.GetLocalizedString(value);
             }
         }
 
+        /// <summary>
+        /// Localizes the string id set in the scene, unless the text was set before.
+        /// </summary>
         void Start()
         {
-            if (!string.IsNullOrEmpty(_stringId))
+            if (!_isLocalized && !string.IsNullOrEmpty(_stringId))
             {
                 text = _stringId;
             }
@@ -43,6 +49,7 @@ namespace Localization
         public void ReplaceAndLocalize(string stringId, string replacement)
         {
             _stringId = stringId;
+            _isLocalized = true;
             TextComponent.text = LocalizationManager.Instance.GetLocalizedString(stringId).Replace("{x}", replacement);
         }
     }
