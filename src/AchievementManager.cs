@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Parse;
 using UnityEngine;
@@ -71,9 +72,9 @@ public class AchievementManager : Singleton<AchievementManager>
         {
             _achievements = achievements;
             _achievements2 = achievements2;
-            // Written with the current culture's "G" format and read back by TryParse under the
-            // current culture.
-            _updateTime = ParseUserData.ToServerTime(DateTime.Now).ToString("G");
+            // Written in the invariant culture's "G" format and read back under the same culture,
+            // so a copy from a device with another culture reads the same.
+            _updateTime = ParseUserData.ToServerTime(DateTime.Now).ToString("G", CultureInfo.InvariantCulture);
         }
         
         public List<string> Achievements
@@ -93,7 +94,7 @@ public class AchievementManager : Singleton<AchievementManager>
                 DateTime d;
                 // A missing or unreadable stamp leaves d at DateTime.MinValue before conversion,
                 // so that copy counts as the oldest.
-                DateTime.TryParse(_updateTime, out d);
+                DateTime.TryParse(_updateTime, CultureInfo.InvariantCulture, DateTimeStyles.None, out d);
                 return ParseUserData.FromServerTime(d);
             }
         }

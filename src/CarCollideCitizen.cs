@@ -72,9 +72,9 @@ public class CarCollideCitizen : MonoBehaviour
         rt.localRotation = Quaternion.Euler(newRotation);
 
         // The new magnitudes keep the existing signs of the offset and scale, so later direction
-        // flips still work.
+        // flips still work and a car facing down keeps its mirrored offset.
         _position = new Vector2(Mathf.Sign(_position.x) * position.x, Mathf.Sign(_position.y) * position.y);
-        rt.anchoredPosition = _position;
+        rt.anchoredPosition = new Vector2(Mathf.Sign(rt.anchoredPosition.x) * position.x, Mathf.Sign(rt.anchoredPosition.y) * position.y);
 
         Vector3 scale = rt.localScale;
         Vector3 newScale = new Vector3(Mathf.Sign(scale.x) * size.x, Mathf.Sign(scale.y) * size.y, scale.z);

@@ -158,11 +158,11 @@ public class ChallengeManager : MonoBehaviour {
 				taskCounter++;
 				Singleton<VehicleDatabase>.Instance.RandomPlayers.Add( challenge.challenger );
 				toFetchAvatar.Add( challenge.challenger );
-				// The counter is decremented inside a task continuation, which may run off the
-				// main thread, and the coroutine below polls it.
+				// The counter is decremented inside a task continuation, which runs on the main
+				// thread as the coroutine below that polls it does.
 				challenge.challenger.FetchAsync().ContinueWith( (t)=>{
 					taskCounter--;
-				} );
+				}, TaskScheduler.FromCurrentSynchronizationContext() );
 			}
 		}
 		while ( taskCounter > 0 ) {
@@ -334,7 +334,7 @@ public class ChallengeManager : MonoBehaviour {
 			counter++;
 			challenge.opponent.FetchAsync().ContinueWith( (t)=>{
 				counter--;
-			} );
+			}, TaskScheduler.FromCurrentSynchronizationContext() );
 		}
 		while ( counter > 0 ) {
 			yield return null;
@@ -607,10 +607,10 @@ public class ChallengeManager : MonoBehaviour {
 
 		// The countdown only starts once the save has completed, so the end time is measured from
 		// that moment and not from the status change time stored above. This callback runs on the
-		// task's continuation.
+		// main thread, between frames.
 		ActiveChallenge.SaveAsync().ContinueWith( ( t ) => {
 			ChallengeEndTime = ParseUserData.Now().AddSeconds( ActiveChallenge.challengeTime );
-		} );
+		}, TaskScheduler.FromCurrentSynchronizationContext() );
 		ParseManager.user.SaveUserData();
 	}
 

@@ -24,7 +24,7 @@ public class ClickCatcher : MonoBehaviour
 			var found = false;
 			foreach (var image in BoundingImages)
 			{
-				if (image.rectTransform.rect.Contains(mousePos))
+				if (RectTransformUtility.RectangleContainsScreenPoint(image.rectTransform, mousePos))
 				{
 					found = true;
 				}

@@ -16,8 +16,8 @@ public class CursorSwitcher : MonoBehaviour
     /// <value>The Instance.</value>
     public CursorSwitcher Instance
     {
-        // Each component keeps its own _instance field, so this getter always returns this
-        // component and the check in Awake never triggers.
+        // The first switcher to ask becomes the instance; a later one sees it and Awake
+        // destroys the later one.
         get
         {
             if (_instance == null)
@@ -76,7 +76,7 @@ public class CursorSwitcher : MonoBehaviour
     /// <summary>
     /// The instance.
     /// </summary>
-    private CursorSwitcher _instance;
+    private static CursorSwitcher _instance;
 
     /// <summary>
     /// The last game object.

@@ -35,6 +35,14 @@ public class EveryplayThumbnailDisplay : MonoBehaviour
     }
 
     /// <summary>
+    /// Ends the fade loop, so a later OnEnable starts the only one.
+    /// </summary>
+    private void OnDisable()
+    {
+        Overlay.DOKill();
+    }
+
+    /// <summary>
     /// Crops to a centred square of the shorter side, so 640x480 gives a 480 square at x offset 80.
     /// A null texture gives a null sprite.
     /// </summary>

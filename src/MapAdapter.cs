@@ -8,6 +8,7 @@ using UnityEngine.UI;
 using GoogleMobileAds.Api;
 using Facebook.Unity;
 using Parse;
+using System.Threading.Tasks;
 
 /// <summary>
 /// Connects the map screen to gameplay: it starts levels, handles completion and failure, refreshes
@@ -51,8 +52,8 @@ public class MapAdapter : MonoBehaviour {
             return;
 
         string myMail = ParseManager.user.GetData<string>("playerEmail");
-        // The config callback runs asynchronously, so isAdmin may still be false right after this
-        // call returns.
+        // The config callback runs asynchronously on the main thread, so isAdmin may still be
+        // false right after this call returns; the callback shows the buttons to an admin.
         ParseConfig.GetAsync().ContinueWith(t =>
         {
             if (t.IsFaulted)
@@ -76,8 +77,12 @@ public class MapAdapter : MonoBehaviour {
                         isAdmin = true;
                     }
                 }
+                for (int i = 0; isAdmin && i < buttons.Length; i++)
+                {
+                    buttons[i].gameObject.SetActive(true);
+                }
             }
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
     #endregion
 	
@@ -334,7 +339,7 @@ public class MapAdapter : MonoBehaviour {
         CheckAdminFunctions();
 
         // Reads isAdmin before the asynchronous check in CheckAdminFunctions has finished, so this
-        // may see the earlier value.
+        // shows the buttons at once only to an admin already found.
         if (isAdmin)
         {
             for (int i =0; i < buttons.Length; i++)

@@ -97,6 +97,10 @@ public class SoundManager : MonoBehaviour
         AudioClip clip = instance.GetSound(type);
         if (clip != null)
         {
+            // While everything is muted a new sound starts silent, as CheckSoundsEnabled leaves
+            // the others.
+            if (instance._muteAll)
+                volume = 0f;
             source.clip = clip;
             source.volume = volume;
             if (fade)
@@ -113,7 +117,10 @@ public class SoundManager : MonoBehaviour
     {
         if (instance == null)
             return;
-        AudioClip clip = instance.GetSound(type);
+        // The clip is looked up whatever its category, so a sound still playing when its
+        // category was turned off can be stopped.
+        Sound sound = Array.Find(instance.sounds, s => s.type == type);
+        AudioClip clip = sound != null ? sound.clip : null;
         if (clip != null)
         {
             AudioSource source = instance.GetSourcePlaying(clip);
@@ -157,9 +164,8 @@ public class SoundManager : MonoBehaviour
     {
         foreach (AudioSource source in sources)
         {
-            // Matches on the clip alone, so this returns the first source holding it, even one
-            // that has stopped.
-            if (source.clip == clip)
+            // Only a source still playing the clip counts; a stopped one may keep its clip.
+            if (source.clip == clip && source.isPlaying)
                 return source;
         }
         return null;

@@ -134,14 +134,14 @@ public class ChallengeTests
         c.levelsToBeat = 1;
         c.SaveAsync();
         Assert.True(EngineHost.RunUntil(() => C.IsChallengeActive, 3));
-        UnityEngine.Object.FindObjectOfType<MapAdapter>().StartGameWithLevel();
+        EngineHost.OnMain(UnityEngine.Object.FindObjectOfType<MapAdapter>().StartGameWithLevel);
         var gm = GameplayManager.instance;
         Assert.True(EngineHost.RunUntil(() => gm.layoutManger.currentLayout != null, 5));
         for (int i = 0; i < gm.GetSetupForLevel(2).MaxQuestions; i++)
         {
-            gm.OnAnswerButtonPressed(gm.questionManager.GetQuestion(gm.currentQuestion).rightAnswer);
+            EngineHost.OnMain(() => gm.OnAnswerButtonPressed(gm.questionManager.GetQuestion(gm.currentQuestion).rightAnswer));
             EngineHost.Run(2);
-            gm.gameplayLayout.OnContinuePressed();
+            EngineHost.OnMain(gm.gameplayLayout.OnContinuePressed);
             EngineHost.Run(1);
         }
         Assert.True(EngineHost.RunUntil(() => gm.layoutManger.currentLayout == null, 5));
@@ -195,6 +195,8 @@ public class ChallengeTests
         Assert.True(EngineHost.RunUntil(() => Stored(expiring).challengerNotified, 8));
         EngineHost.Run(8);
         Assert.Equal(C.Map.cells[0].transform.position, Markers.Single().transform.position);
+        StoreController.ReleasePending(0);
+        Assert.Equal(150, StoreController.Coins);
     }
 
     [Fact]
@@ -288,6 +290,7 @@ public class ChallengeTests
         c.status = server;
         c.SaveAsync();
         var push = OneSignal.Notifications.Single();
+        Assert.True(Markers.Single().GetComponentInChildren<UnityEngine.UI.Button>().interactable);
         OnMain(Markers.Single().OnPressed);
         EngineHost.Run(0.1f);
         StoreController.ReleasePending(0);

@@ -168,11 +168,8 @@ public class MapTests
         ParseBackend.Config["AdminEmails"] = new List<object> { "a@b.c" };
         ParseBackend.ConfigFails = fails;
         map.buttons[0].gameObject.SetActive(!shown);
-        for (int i = 0; i < 2; i++)
-        {
-            map.Invoke("SetButtonsEnabled", 0);
-            EngineHost.Run(0.1f);
-        }
+        map.Invoke("SetButtonsEnabled", 0);
+        EngineHost.Run(0.1f);
         Assert.All(map.buttons, b => Assert.Equal(shown, b.gameObject.activeSelf));
     }
 

@@ -80,6 +80,9 @@ public class PopupAndUiTests
         Assert.Equal("", Heard(sm));
         SoundManager.muteAll = false;
         Assert.Equal(heard, Heard(sm));
+        SoundManager.muteAll = true;
+        SoundManager.PlaySound(SoundClip.ItemRelease);
+        Assert.Equal("", Heard(sm));
     }
 
     [Theory]
@@ -128,22 +131,23 @@ public class PopupAndUiTests
         Assert.Equal(1, Find<Reporter>().drawCount);
         QualityChanger.SetQuality(2);
         Assert.Equal(2, QualitySettings.GetQualityLevel());
-        Find<MapExtraAvatar>().OnItemPressed();
+        EngineHost.OnMain(Find<MapExtraAvatar>().OnItemPressed);
         var profile = Find<ProfilePopup>();
         Assert.Same(profile, Find<PopupManager>().activePopup);
         Assert.True(EngineHost.RunUntil(() => profile.levelText.text == "12", 1));
     }
 
     [Theory]
-    [InlineData(0, 10f, false)]
-    [InlineData(0, 500f, true)]
-    [InlineData(1, 500f, false)]
+    [InlineData(0, 500f, false)]
+    [InlineData(0, 10f, true)]
+    [InlineData(1, 10f, false)]
     public void ClickCatcherReportsLeftReleasesOutsideItsImages(int button, float at, bool reported)
     {
         GameScene.Build();
         EngineHost.Frame();
         int outside = 0;
         Find<ClickCatcher>().OnClickOutside = () => outside++;
+        Find<ClickCatcher>().BoundingImages[0].transform.position = new Vector3(500f, 500f, 0f);
         Input.mousePosition = new Vector2(at, at);
         Input.SetMouseButtonUp(button);
         EngineHost.Run(0.1f);
@@ -184,6 +188,9 @@ public class PopupAndUiTests
         Input.mousePosition = new Vector2(5000f, 5000f);
         EngineHost.Frame();
         Assert.Equal(cursor, Cursor.texture.name);
+        UnityEngine.Object.Instantiate(Find<CursorSwitcher>().gameObject);
+        EngineHost.Frame();
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<CursorSwitcher>());
     }
 
     [Fact]

@@ -197,5 +197,9 @@ public class VehicleTests
         Assert.Equal(new Rect(x, y, side, side), display.Overlay.sprite.rect);
         Assert.True(EngineHost.RunUntil(() => display.Underlay.sprite.texture == textures[3], 1.5f));
         Assert.Same(textures[0], display.Overlay.sprite.texture);
+        display.gameObject.SetActive(false);
+        display.gameObject.SetActive(true);
+        EngineHost.Run(0.35f);
+        Assert.Same(textures[1], display.Underlay.sprite.texture);
     }
 }

@@ -28,6 +28,12 @@ namespace DG.Tweening
             return tween;
         }
 
+        // Removes the live tweens on target; a removed tween steps no more.
+        internal static int Kill(UnityEngine.Object target)
+        {
+            return _tweens.RemoveAll(t => ReferenceEquals(t.Target, target));
+        }
+
         internal static float Lerp(float from, float to, float e)
         {
             return from + (to - from) * e;
@@ -37,6 +43,10 @@ namespace DG.Tweening
         {
             foreach (Tween tween in _tweens.ToArray())
             {
+                if (!_tweens.Contains(tween))
+                {
+                    continue;
+                }
                 bool over;
                 try
                 {

@@ -6,6 +6,11 @@ namespace DG.Tweening
 {
     public static class ShortcutExtensions
     {
+        public static int DOKill(this Component target)
+        {
+            return DOTween.Kill(target);
+        }
+
         public static Tween DOScale(this Transform target, Vector3 endValue, float duration)
         {
             return DOTween.Play(target, duration, () =>

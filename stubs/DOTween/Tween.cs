@@ -15,6 +15,8 @@ namespace DG.Tweening
         float _delay;
         float _elapsed;
 
+        internal UnityEngine.Object Target => _target;
+
         internal Tween(UnityEngine.Object target, float duration, Func<Action<float>> begin)
         {
             _target = target;

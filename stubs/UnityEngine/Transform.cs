@@ -1,4 +1,4 @@
-// Stand-in of the Unity engine: UnityEngine.Transform and UnityEngine.RectTransform.
+// Stand-in of the Unity engine: UnityEngine.Transform, UnityEngine.RectTransform and RectTransformUtility.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -119,5 +119,15 @@ namespace UnityEngine
         }
 
         public Rect rect => new Rect(-_sizeDelta.x * 0.5f, -_sizeDelta.y * 0.5f, _sizeDelta.x, _sizeDelta.y);
+    }
+
+    public static class RectTransformUtility
+    {
+        // A screen-space overlay canvas: the rect's world position is its screen position.
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint)
+        {
+            var p = rect.position;
+            return rect.rect.Contains(new Vector2(screenPoint.x - p.x, screenPoint.y - p.y));
+        }
     }
 }
