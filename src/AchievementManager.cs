@@ -68,10 +68,10 @@ public class AchievementManager : Singleton<AchievementManager>
         [SerializeField] private string _updateTime;
         
 
-        public AchievementsUnlocked(List<string> achievements, List<string> achievements2)
+        public AchievementsUnlocked(List<string> achievements, List<string> pendingAchievements)
         {
             _achievements = achievements;
-            _achievements2 = achievements2;
+            _achievements2 = pendingAchievements;
             // Written in the invariant culture's "G" format and read back under the same culture,
             // so a copy from a device with another culture reads the same.
             _updateTime = ParseUserData.ToServerTime(DateTime.Now).ToString("G", CultureInfo.InvariantCulture);
@@ -82,7 +82,7 @@ public class AchievementManager : Singleton<AchievementManager>
             get { return _achievements; }
         }
         
-        public List<string> Achievements2
+        public List<string> PendingAchievements
         {
             get { return _achievements2; }
         }
@@ -213,8 +213,8 @@ public class AchievementManager : Singleton<AchievementManager>
             return;
         
         ownedAchievements = mergedAchievementsUnlocked.Achievements;
-        if(mergedAchievementsUnlocked.Achievements2 != null)
-            pendingAchievements = mergedAchievementsUnlocked.Achievements2;
+        if(mergedAchievementsUnlocked.PendingAchievements != null)
+            pendingAchievements = mergedAchievementsUnlocked.PendingAchievements;
     }
 
     public void LoadFriendOwnedAchievements(ParseObject data, out List<string> ownedAchievements, out List<string> pendingAchievements)
@@ -228,8 +228,8 @@ public class AchievementManager : Singleton<AchievementManager>
             return;
         
         ownedAchievements = achievementsUnlocked.Achievements;
-        if(achievementsUnlocked.Achievements2 != null)
-            pendingAchievements = achievementsUnlocked.Achievements2;
+        if(achievementsUnlocked.PendingAchievements != null)
+            pendingAchievements = achievementsUnlocked.PendingAchievements;
     }
 
     public void SaveOwnedAchievements(List<string> achievements, List<string> pendingAchievements)

@@ -685,9 +685,9 @@ public class ChallengeManager : MonoBehaviour {
 		ParseManager.user.SaveUserData();
 		ActiveChallenge.SaveAsync();
 
-		string h1 = "push_challenger_success";
-		string h2 = "push_challenger_success_2";
-		Singleton<ChallengeController>.Instance.SendPushToChallengeChallenger( ActiveChallenge, h1, h2, 10, string.Empty );
+		string title = "push_challenger_success";
+		string message = "push_challenger_success_2";
+		Singleton<ChallengeController>.Instance.SendPushToChallengeChallenger( ActiveChallenge, title, message, 10, string.Empty );
 
 		// The failed challenge moves to the pending list so ReleaseNotification can show its
 		// result. Clearing ActiveChallenge lets the next queued challenge start.
@@ -901,8 +901,8 @@ public class ChallengeManager : MonoBehaviour {
 		ParseManager.user.SaveUserData();
 
 		SendPushRequest.CancelPushBrokenRecovery( broken.VehicleId );
-		string h1 = Singleton<LocalizationManager>.Instance.GetLocalizedString( "vehicle_recovered" );
-		string h2 = Singleton<LocalizationManager>.Instance.GetLocalizedString( "vehicle_recovered_2" );
-		SendPushRequest.SendPushBrokenRecovery( broken.VehicleId, h1, h2, broken.RecoveryDurationSeconds );
+		string title = Singleton<LocalizationManager>.Instance.GetLocalizedString( "vehicle_recovered" );
+		string message = Singleton<LocalizationManager>.Instance.GetLocalizedString( "vehicle_recovered_2" );
+		SendPushRequest.SendPushBrokenRecovery( broken.VehicleId, title, message, broken.RecoveryDurationSeconds );
 	}
 }

@@ -107,7 +107,7 @@ public static class SendPushRequest {
 
         // Replaces the process-wide certificate callback. It accepts only certificates with no
         // policy errors.
-        ServicePointManager.ServerCertificateValidationCallback = (p1, p2, p3, p4) => p4 == SslPolicyErrors.None;
+        ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None;
         HttpWebRequest req = System.Net.WebRequest.Create(urlString) as HttpWebRequest;
         req.KeepAlive = true;
         req.Method = "DELETE";
