@@ -169,7 +169,7 @@ public static class AchievementRules
         // Divides by max level minus 1, so the last level counts as full progress. With a max
         // level of 168, reaching level 167 gives 1. The float literal keeps the division from
         // being done on integers.
-        return Mathf.Clamp01((float)(Singleton<GameplayStatistics>.Instance.GetCurrentLevel(a.UserData) / (Singleton<GameplayStatistics>.Instance.GetMaxLevel() - 1f)));
+        return Mathf.Clamp01(Singleton<GameplayStatistics>.Instance.GetCurrentLevel(a.UserData) / (Singleton<GameplayStatistics>.Instance.GetMaxLevel() - 1f));
     }
 
     /// <summary>

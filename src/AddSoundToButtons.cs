@@ -24,12 +24,12 @@ public class AddSoundToButtons : MonoBehaviour {
     /// </summary>
     public void AddSoundToAllButtons()
     {
-        Button[] buttons = UnityEngine.Object.FindObjectsOfType<Button>() as Button[];
+        Button[] buttons = UnityEngine.Object.FindObjectsOfType<Button>();
         foreach (Button button in buttons)
 		{
 			AddSoundToButton(button);
 		}
-        Toggle[] toggles = UnityEngine.Object.FindObjectsOfType<Toggle>() as Toggle[];
+        Toggle[] toggles = UnityEngine.Object.FindObjectsOfType<Toggle>();
         foreach (Toggle toggle in toggles)
         {
             AddSoundToButton(toggle);
@@ -41,12 +41,12 @@ public class AddSoundToButtons : MonoBehaviour {
     /// </summary>
     public void AddSoundToAllButtons(GameObject rootObject)
     {
-        Button[] buttons = rootObject.GetComponentsInChildren<Button>() as Button[];
+        Button[] buttons = rootObject.GetComponentsInChildren<Button>();
         foreach (Button button in buttons)
         {
             AddSoundToButton(button);
         }
-        Toggle[] toggles = rootObject.GetComponentsInChildren<Toggle>() as Toggle[];
+        Toggle[] toggles = rootObject.GetComponentsInChildren<Toggle>();
         foreach (Toggle toggle in toggles)
         {
             AddSoundToButton(toggle);

@@ -721,7 +721,7 @@ public class ChallengeManager : MonoBehaviour {
 
 		// The avoided challenge is marked as an opponent success and notified immediately, so it
 		// never reaches the pending list or the result popup.
-		Singleton<ChallengeController>.Instance.PlayMissileExplosion( ActiveChallenge, ActiveChallenge.startLevel, Singleton<MapLocationManager>.Instance.GetCarLogicForLevel( ActiveChallenge.startLevel ), false, DateTime.Now, string.Empty, false, false, false, false, (System.Action)( ()=>{} ), 1.5f );
+		Singleton<ChallengeController>.Instance.PlayMissileExplosion( ActiveChallenge, ActiveChallenge.startLevel, Singleton<MapLocationManager>.Instance.GetCarLogicForLevel( ActiveChallenge.startLevel ), false, DateTime.Now, string.Empty, false, false, false, false, ()=>{}, 1.5f );
 
 		ActiveChallenge.status = Challenge.ChallengeStatus.OpponentSuccess;
 		ActiveChallenge.statusUpdateDateTime = ParseUserData.Now();
@@ -841,7 +841,7 @@ public class ChallengeManager : MonoBehaviour {
 			endgameState = false;
 		}
 
-		Singleton<ChallengeController>.Instance.PlayMissileExplosion( challengeToRelease, resultAtLevel, oppLogic, endgameState, recoveryTime, vehicleId, isError, showVehicleGlowing, showCarDestroyIndicator, isChallengerSide, (System.Action)( ()=>{
+		Singleton<ChallengeController>.Instance.PlayMissileExplosion( challengeToRelease, resultAtLevel, oppLogic, endgameState, recoveryTime, vehicleId, isError, showVehicleGlowing, showCarDestroyIndicator, isChallengerSide, ()=>{
 			ChallengeResult.SetChallenge( challengeToRelease );
 			// Rewards and penalties are applied only in the animation callback. The winner gets
 			// coins, and a successful opponent also gets hints and donuts, while a failed opponent
@@ -873,7 +873,7 @@ public class ChallengeManager : MonoBehaviour {
 			Invoke( "FinishRelease", 1f );
 			UpdatePendingOpponents();
 			challengeToRelease.SaveAsync();
-		} ), 0f );
+		}, 0f );
 
 		// These flags are set right away, while the animation is still playing. They block other
 		// popups, stop this challenge from being picked again, and keep ReleasingChallenge true

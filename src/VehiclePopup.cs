@@ -152,7 +152,7 @@ public class VehiclePopup : Popup
                     0,
                     RenderTextureFormat.Default,
                     RenderTextureReadWrite.Linear);
-        Graphics.Blit((Texture)sprite.texture, tmp, material);
+        Graphics.Blit(sprite.texture, tmp, material);
         // Getting back textures the standard way
         var previous = RenderTexture.active;
         // ReadPixels reads from RenderTexture.active, so tmp must be active before the read, and

@@ -47,8 +47,8 @@ public class VehicleShopScreen : Popup
             ((RectTransform)this.list.transform).sizeDelta = new Vector2(((RectTransform)this.list.transform).sizeDelta.x,
                                                                          newHeight);
         }
-	    ((RectTransform)newCategory.transform).SetParent(list.transform);
-		((RectTransform)newCategory.transform).SetAsLastSibling();
+	    newCategory.transform.SetParent(list.transform);
+		newCategory.transform.SetAsLastSibling();
 		// Reparenting can keep a scale left over from the prefab, so scale is reset to 1.
 		newCategory.transform.localScale = Vector3.one;
 		

@@ -125,7 +125,7 @@ public class WeeklyRankingPopup : Popup
                     0,
                     RenderTextureFormat.Default,
                     RenderTextureReadWrite.Linear);
-        Graphics.Blit((Texture)sprite.texture, tmp, material);
+        Graphics.Blit(sprite.texture, tmp, material);
         // Getting back textures the standard way
         var previous = RenderTexture.active;
         RenderTexture.active = tmp;
