@@ -229,13 +229,13 @@ public partial class GameplayLayout : MonoBehaviour {
 	public void OnCoinsButtonPressed()
 	{
 		PopupManager popup = UnityEngine.Object.FindObjectOfType<PopupManager>();
-		popup.PopupDisplay(3);// popup showShop
+		popup.PopupDisplay((int)PopupType.CoinShop);
 	}
 	
 	public void OnHintsButtonPressed()
 	{
 		PopupManager popup = UnityEngine.Object.FindObjectOfType<PopupManager>();
-		popup.PopupDisplay(4);// popup showShop
+		popup.PopupDisplay((int)PopupType.HintShop);
 	}
 
 	//Show skip or double question popup
